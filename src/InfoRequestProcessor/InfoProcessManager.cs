@@ -4,6 +4,7 @@ using System.Messaging;
 using MideVio.Neo.QueueMessage;
 using Microsoft.Practices.EnterpriseLibrary.Logging;
 using MideVio.Neo.SharedLibrary;
+using MessageType = MideVio.Neo.QueueMessage.MessageType;
 
 namespace MideVio.Neo.InfoRequestProcessor
 {
