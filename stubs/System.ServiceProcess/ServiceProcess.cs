@@ -2,11 +2,14 @@
 // run: only the members this service and its installer use. ServiceBase.Run starts the services
 // in this process and waits until all have stopped; a line or the end of standard input stops
 // those still running, and then Run ends the process, as Windows ends a service process whose
-// services have all stopped (Mono's RabbitMQ message queue connections would otherwise keep it
-// alive). ServiceController sees and stops only the services that Run started here.
+// services have all stopped. It ends it through libc's exit: returning would leave the process
+// to the foreground threads of Mono's RabbitMQ message queue connections, and Environment.Exit
+// can deadlock in Mono's shutdown, finalizing a timer that the service left running.
+// ServiceController sees and stops only the services that Run started here.
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Configuration.Install;
+using System.Runtime.InteropServices;
 using System.Threading;
 
 namespace System.ServiceProcess
@@ -65,8 +68,11 @@ namespace System.ServiceProcess
             lock (started)
                 while (Array.Exists(services, service => service.status != ServiceControllerStatus.Stopped))
                     Monitor.Wait(started);
-            Environment.Exit(0);
+            exit(0);
         }
+
+        [DllImport("libc")]
+        private static extern void exit(int status);
 
         /// <summary>Runs OnStop once for a running service; false when it was not running.</summary>
         internal bool Stop()

@@ -21,7 +21,7 @@ namespace MideVio.Neo.InfoRequestProcessor.Tests
         private Task<string> output;
 
         [Fact]
-        public void AnswersAnInfoRequestAndStopsAtTheEndOfItsInput()
+        public async Task AnswersAnInfoRequestAndStopsAtTheEndOfItsInput()
         {
             string requestId = Queues.Send(planRequestQueue, "plan", null).Id;
             string infoRequestId = Queues.Send(infoQueue, Queues.InfoRequest(), requestId).Id;
@@ -31,7 +31,7 @@ namespace MideVio.Neo.InfoRequestProcessor.Tests
                 Message response = Queues.Receive(responseQueue, typeof(NeoResponseMessage), 30);
                 service.StandardInput.Close();
                 Assert.True(service.WaitForExit(30000));
-                Assert.Contains("Service NeoInfoRequestProcessor is stopping.", output.Result);
+                Assert.Contains("Service NeoInfoRequestProcessor is stopping.", await output);
 
                 NeoResponseMessage body = (NeoResponseMessage)response.Body;
                 Assert.Equal("NeoInfoRequestResponse", response.Label);
