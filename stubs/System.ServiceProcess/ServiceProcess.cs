@@ -6,9 +6,13 @@
 // to the foreground threads of Mono's RabbitMQ message queue connections, and Environment.Exit
 // can deadlock in Mono's shutdown, finalizing a timer that the service left running.
 // ServiceController sees and stops only the services that Run started here.
+// ServiceInstaller adds its service to the stand-in's list of installed services,
+// InstalledServices.txt in the current folder, one name a line.
+using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Configuration.Install;
+using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading;
 
@@ -152,6 +156,12 @@ namespace System.ServiceProcess
     public class ServiceInstaller : Installer
     {
         public string ServiceName { get; set; }
+
+        public override void Install(IDictionary stateSaver)
+        {
+            File.AppendAllText("InstalledServices.txt", ServiceName + Environment.NewLine);
+            Context.LogMessage(string.Format("Service {0} has been successfully installed.", ServiceName));
+        }
     }
 
     public class ServiceProcessInstaller : Installer

@@ -64,6 +64,37 @@ namespace MideVio.Neo.InfoRequestProcessor.Tests
             }
         }
 
+        [Fact]
+        public void InstallsTheServiceAndReinstallsItWhenItExists()
+        {
+            Directory.CreateDirectory(folder);
+            string firstRun = Install(), secondRun = Install();
+
+            Assert.Contains("Service NeoInfoRequestProcessor has been successfully installed.", firstRun);
+            Assert.Contains("Service NeoInfoRequestProcessor already exists. Service will be stopped and deleted for reinstallation...", secondRun);
+            Assert.Contains("Service deleted for reinstallation. Delete function result code is 0.", secondRun);
+            Assert.Equal(new[] { "NeoInfoRequestProcessor" }, File.ReadAllLines(Path.Combine(folder, "InstalledServices.txt")));
+        }
+
+        /// <summary>Runs the README's install command in the test's folder and returns its output.</summary>
+        private string Install()
+        {
+            string binFolder = AppDomain.CurrentDomain.BaseDirectory;
+            ProcessStartInfo start = new ProcessStartInfo("mono", string.Format("\"{0}\" \"{1}\"", Path.Combine(binFolder, "InstallUtil.exe"), Path.Combine(binFolder, "NeoInfoRequestProcessor.exe")))
+            {
+                WorkingDirectory = folder,
+                UseShellExecute = false,
+                RedirectStandardOutput = true
+            };
+            using (Process install = Process.Start(start))
+            {
+                string installOutput = install.StandardOutput.ReadToEnd();
+                install.WaitForExit();
+                Assert.Equal(0, install.ExitCode);
+                return installOutput;
+            }
+        }
+
         private Process Start(string timerInterval, string processQueue)
         {
             string binFolder = AppDomain.CurrentDomain.BaseDirectory;

@@ -1,0 +1,48 @@
+// Stand-in for WMI's view of the Windows services (Win32_Service), which Mono does not run: only
+// the members this service's installer uses. The services are those in the stand-in service
+// control manager's list, InstalledServices.txt in the current folder, one name a line.
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace System.Management
+{
+    public class ManagementClass
+    {
+        internal const string ServiceList = "InstalledServices.txt";
+
+        public ManagementClass(string path)
+        {
+        }
+
+        public List<ManagementObject> GetInstances()
+        {
+            if (!File.Exists(ServiceList)) return new List<ManagementObject>();
+            return File.ReadAllLines(ServiceList).Select(name => new ManagementObject(name)).ToList();
+        }
+    }
+
+    public class ManagementObject
+    {
+        private readonly string name;
+
+        internal ManagementObject(string name)
+        {
+            this.name = name;
+        }
+
+        /// <summary>The service's properties; the stand-in knows its Name alone.</summary>
+        public object this[string propertyName]
+        {
+            get { return name; }
+        }
+
+        /// <summary>Delete removes the service from the list; every method returns 0, success.</summary>
+        public object InvokeMethod(string methodName, object[] args)
+        {
+            if (methodName == "Delete")
+                File.WriteAllLines(ManagementClass.ServiceList, File.ReadAllLines(ManagementClass.ServiceList).Where(line => line != name));
+            return 0;
+        }
+    }
+}
