@@ -15,6 +15,8 @@ namespace MideVio.Neo.InfoRequestProcessor.Tests
     /// </summary>
     public class ServiceTests
     {
+        /// <summary>The test's output folder, which holds the built program and the stand-ins.</summary>
+        private static readonly string binFolder = AppDomain.CurrentDomain.BaseDirectory;
         private readonly string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
         private readonly string infoQueue = Queues.NewPath(), responseQueue = Queues.NewPath(), planRequestQueue = Queues.NewPath();
         /// <summary>Read from the start, so that the service never blocks on a full pipe.</summary>
@@ -79,7 +81,6 @@ namespace MideVio.Neo.InfoRequestProcessor.Tests
         /// <summary>Runs the README's install command in the test's folder and returns its output.</summary>
         private string Install()
         {
-            string binFolder = AppDomain.CurrentDomain.BaseDirectory;
             ProcessStartInfo start = new ProcessStartInfo("mono", string.Format("\"{0}\" \"{1}\"", Path.Combine(binFolder, "InstallUtil.exe"), Path.Combine(binFolder, "NeoInfoRequestProcessor.exe")))
             {
                 WorkingDirectory = folder,
@@ -97,7 +98,6 @@ namespace MideVio.Neo.InfoRequestProcessor.Tests
 
         private Process Start(string timerInterval, string processQueue)
         {
-            string binFolder = AppDomain.CurrentDomain.BaseDirectory;
             Directory.CreateDirectory(folder);
             File.Copy(Path.Combine(binFolder, "NeoInfoRequestProcessor.exe"), Path.Combine(folder, "NeoInfoRequestProcessor.exe"));
             string settings = string.Join(Environment.NewLine, new[]
