@@ -40,8 +40,10 @@ namespace MideVio.Neo.NeoInfoRequestProcessor
 			try
 			{
 				// Servisin daha önceden yüklenip yüklenmediğinin kontrolü 
-				ManagementClass classService = new ManagementClass("Win32_Service");
-				foreach (ManagementObject instance in classService.GetInstances())
+				using (ManagementClass classService = new ManagementClass("Win32_Service"))
+				using (ManagementObjectCollection instances = classService.GetInstances())
+				foreach (ManagementObject instance in instances)
+				using (instance)
 				{
 					if (instance["Name"].Equals(InfoProcessorInstaller.ServiceName))
 					{

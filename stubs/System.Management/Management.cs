@@ -2,12 +2,13 @@
 // the members this service's installer uses. The services are those in the stand-in service
 // control manager's list, InstalledServices.txt in the current folder, one name a line.
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 
 namespace System.Management
 {
-    public class ManagementClass
+    public class ManagementClass : Component
     {
         internal const string ServiceList = "InstalledServices.txt";
 
@@ -15,14 +16,23 @@ namespace System.Management
         {
         }
 
-        public List<ManagementObject> GetInstances()
+        public ManagementObjectCollection GetInstances()
         {
-            if (!File.Exists(ServiceList)) return new List<ManagementObject>();
-            return File.ReadAllLines(ServiceList).Select(name => new ManagementObject(name)).ToList();
+            ManagementObjectCollection instances = new ManagementObjectCollection();
+            if (File.Exists(ServiceList)) instances.AddRange(File.ReadAllLines(ServiceList).Select(name => new ManagementObject(name)));
+            return instances;
         }
     }
 
-    public class ManagementObject
+    /// <summary>The instances that GetInstances read; the stand-in holds no handle to release.</summary>
+    public class ManagementObjectCollection : List<ManagementObject>, IDisposable
+    {
+        public void Dispose()
+        {
+        }
+    }
+
+    public class ManagementObject : Component
     {
         private readonly string name;
 
