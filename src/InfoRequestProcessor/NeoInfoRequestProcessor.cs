@@ -20,8 +20,8 @@ namespace MideVio.Neo.InfoRequestProcessor
         #region Private Fields
 
         /// <summary>
-        /// Used as the event log source, the service name and the name of the controller the
-        /// service uses to stop itself. It must equal the ServiceName set in the installer.
+        /// Used as the event log source, the service name and the name of the service's
+        /// controller. It must equal the ServiceName set in the installer.
         /// </summary>
         private const string eventSourceName = "NeoInfoRequestProcessor";
         /// <summary>
@@ -190,11 +190,9 @@ namespace MideVio.Neo.InfoRequestProcessor
                 // Log file'i yaz
                 EventLog.WriteEntry(eventSourceName, errorMessage, EventLogEntryType.Error);
 
-                // Servisi durdur ve servisin çıkması için kontrollü bekle
-                serviceControllerInfoProcessor.Stop();
-                // No timeout is given, so OnStart does not return until the service reports
-                // Stopped.
-                serviceControllerInfoProcessor.WaitForStatus(ServiceControllerStatus.Stopped);
+                // A starting service cannot be stopped, so the start fails instead and the service
+                // control manager stops the service.
+                throw;
             }
 
             // timer'i çalıştır

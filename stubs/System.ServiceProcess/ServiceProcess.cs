@@ -1,10 +1,12 @@
 // Stand-in for System.ServiceProcess and the Windows service control manager, which Mono cannot
 // run: only the members this service and its installer use. ServiceBase.Run starts the services
-// in this process and waits until all have stopped; a line or the end of standard input stops
+// in this process and waits until all have stopped. A service is start-pending while its OnStart
+// runs, and refuses a stop then; one whose OnStart throws is stopped, and with AutoLog the
+// exception goes to the event log. A line or the end of standard input stops
 // those still running, and then Run ends the process, as Windows ends a service process whose
 // services have all stopped. It ends it through libc's exit: returning would leave the process
 // to the foreground threads of Mono's RabbitMQ message queue connections, and Environment.Exit
-// can deadlock in Mono's shutdown, finalizing a timer that the service left running.
+// can deadlock in Mono's shutdown, finalizing a running timer.
 // ServiceController sees and stops only the services that Run started here.
 // ServiceInstaller adds its service to the stand-in's list of installed services,
 // InstalledServices.txt in the current folder, one name a line.
@@ -12,6 +14,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Configuration.Install;
+using System.Diagnostics;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading;
@@ -21,6 +24,7 @@ namespace System.ServiceProcess
     public enum ServiceControllerStatus
     {
         Stopped = 1,
+        StartPending = 2,
         StopPending = 3,
         Running = 4
     }
@@ -55,10 +59,20 @@ namespace System.ServiceProcess
             {
                 lock (started)
                 {
-                    service.status = ServiceControllerStatus.Running;
+                    service.status = ServiceControllerStatus.StartPending;
                     started.Add(service);
                 }
-                service.OnStart(new string[0]);
+                ServiceControllerStatus status = ServiceControllerStatus.Running;
+                try
+                {
+                    service.OnStart(new string[0]);
+                }
+                catch (Exception e)
+                {
+                    status = ServiceControllerStatus.Stopped;
+                    if (service.AutoLog) EventLog.WriteEntry(service.ServiceName, "Service cannot be started. " + e, EventLogEntryType.Error);
+                }
+                lock (started) service.status = status;
             }
 
             Thread input = new Thread(() =>
@@ -132,11 +146,6 @@ namespace System.ServiceProcess
             lock (ServiceBase.started) service = Find();
             if (service == null || !service.Stop())
                 throw new InvalidOperationException(string.Format("Service {0} is not running.", ServiceName));
-        }
-
-        public void WaitForStatus(ServiceControllerStatus desiredStatus)
-        {
-            WaitForStatus(desiredStatus, Timeout.InfiniteTimeSpan);
         }
 
         public void WaitForStatus(ServiceControllerStatus desiredStatus, TimeSpan timeout)

@@ -45,12 +45,13 @@ namespace MideVio.Neo.InfoRequestProcessor.Tests
         }
 
         [Fact]
-        public void StopsByItselfWhenAQueuePathIsMissing()
+        public void FailsToStartWhenAQueuePathIsMissing()
         {
             using (Process service = Start("200", null))
             {
                 Assert.True(service.WaitForExit(30000));
                 Assert.Contains("EntryType: 1", EventLogEntry("Configuration value ProcessQueuePath is missing."));
+                Assert.Contains("Configuration value ProcessQueuePath is missing.", EventLogEntry("Service cannot be started."));
             }
         }
 
