@@ -362,7 +362,7 @@ namespace MideVio.Neo.InfoRequestProcessor
         {
             // The Ids are appended on their own lines only when non-blank, so a message with empty
             // Ids becomes the text plus two trailing spaces.
-            if (writeToEventLog) EventLog.WriteEntry(eventSourceName,string.Format("{0} {1} {2}", logMessage, infoMsgId == null || infoMsgId.Trim() == string.Empty ? string.Empty : Environment.NewLine + "InfoMessageId:" + infoMsgId, refMsgId == null || refMsgId.Trim() == string.Empty ? string.Empty : Environment.NewLine + "RefMessageId:" + refMsgId), EventLogEntryType.Information);
+            if (writeToEventLog) EventLog.WriteEntry(eventSourceName,string.Format("{0} {1} {2}", logMessage, infoMsgId == null || infoMsgId.Trim() == string.Empty ? string.Empty : Environment.NewLine + "InfoMessageId:" + infoMsgId, refMsgId == null || refMsgId.Trim() == string.Empty ? string.Empty : Environment.NewLine + "RefMessageId:" + refMsgId), severity == Severity.Error ? EventLogEntryType.Error : EventLogEntryType.Information);
             // Always forwarded to the logger, whether or not an event log entry was written.
             InfoProcessManager.SendLogMessage(logMessage,infoMsgId,refMsgId, logFilePath, severity);
         }
