@@ -312,12 +312,12 @@ namespace MideVio.Neo.InfoRequestProcessor
                 #endregion request okuma
 
                 // Info isteğini işleyecek manager oluşturuluyor
-                InfoProcessManager abortManager = new InfoProcessManager(planRequestQueuePath, processQueuePath, logFilePath);
+                InfoProcessManager infoManager = new InfoProcessManager(planRequestQueuePath, processQueuePath, logFilePath);
 
                 // Mesajın işlenmesi okunan mesajla başlıyor
                 SendLogMessage(StringResources.NeoInfoRequestProcessor_ProcessController_MsgProcessStarting, msgInfoRequest.Id, msgInfoRequest.CorrelationId, Severity.Information, true);
                 // A new manager is built per message from the queue paths read in OnStart.
-                msgInfoResponse = abortManager.ProcessInfoRequest(msgInfoRequest);
+                msgInfoResponse = infoManager.ProcessInfoRequest(msgInfoRequest);
 
                 // Mesajın işlenmesi tamamlanandı
                 SendLogMessage(StringResources.NeoInfoRequestProcessor_ProcessController_MsgProcessCompleted, msgInfoRequest.Id, msgInfoRequest.CorrelationId, Severity.Information, true);
