@@ -83,16 +83,16 @@ namespace MideVio.Neo.InfoRequestProcessor
             // callers cannot tell "absent" from "could not search"; only non-timeout errors are
             // logged.
             Boolean isFound = false;
-            MessageQueue mqPlanRequest = null;
+            MessageQueue mqSearch = null;
             System.Messaging.Message msgPlanRequest = null;
 
             try
             {
-                mqPlanRequest = new MessageQueue(mqPath);
+                mqSearch = new MessageQueue(mqPath);
                 if (searchField == SearchFieldType.ByID)
-                    msgPlanRequest = mqPlanRequest.PeekById(messageId, new System.TimeSpan(0, 0, NUMBER_OF_SECONDS_TO_WAIT_FOR_MSG));
+                    msgPlanRequest = mqSearch.PeekById(messageId, new System.TimeSpan(0, 0, NUMBER_OF_SECONDS_TO_WAIT_FOR_MSG));
                 else if (searchField == SearchFieldType.ByCorrelationID)
-                    msgPlanRequest = mqPlanRequest.PeekByCorrelationId(messageId, new System.TimeSpan(0, 0, NUMBER_OF_SECONDS_TO_WAIT_FOR_MSG));
+                    msgPlanRequest = mqSearch.PeekByCorrelationId(messageId, new System.TimeSpan(0, 0, NUMBER_OF_SECONDS_TO_WAIT_FOR_MSG));
 
                 // Dönüş değeri çıkış durumuna ata
                 isFound = true;
@@ -116,10 +116,10 @@ namespace MideVio.Neo.InfoRequestProcessor
             {
                 // Runs on success and failure alike, so the queue handle is released on every
                 // call.
-                if (mqPlanRequest != null)
-                    mqPlanRequest.Close();
+                if (mqSearch != null)
+                    mqSearch.Close();
 
-                mqPlanRequest = null;
+                mqSearch = null;
                 msgPlanRequest = null;
             }
 
