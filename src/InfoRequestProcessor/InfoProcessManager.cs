@@ -84,15 +84,14 @@ namespace MideVio.Neo.InfoRequestProcessor
             // logged.
             Boolean isFound = false;
             MessageQueue mqSearch = null;
-            System.Messaging.Message msgPlanRequest = null;
 
             try
             {
                 mqSearch = new MessageQueue(mqPath);
                 if (searchField == SearchFieldType.ByID)
-                    msgPlanRequest = mqSearch.PeekById(messageId, new System.TimeSpan(0, 0, NUMBER_OF_SECONDS_TO_WAIT_FOR_MSG));
+                    mqSearch.PeekById(messageId, new System.TimeSpan(0, 0, NUMBER_OF_SECONDS_TO_WAIT_FOR_MSG));
                 else if (searchField == SearchFieldType.ByCorrelationID)
-                    msgPlanRequest = mqSearch.PeekByCorrelationId(messageId, new System.TimeSpan(0, 0, NUMBER_OF_SECONDS_TO_WAIT_FOR_MSG));
+                    mqSearch.PeekByCorrelationId(messageId, new System.TimeSpan(0, 0, NUMBER_OF_SECONDS_TO_WAIT_FOR_MSG));
 
                 // Dönüş değeri çıkış durumuna ata
                 isFound = true;
@@ -120,7 +119,6 @@ namespace MideVio.Neo.InfoRequestProcessor
                     mqSearch.Close();
 
                 mqSearch = null;
-                msgPlanRequest = null;
             }
 
             // Dönüş değerinin verilmesi
