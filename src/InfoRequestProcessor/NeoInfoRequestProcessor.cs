@@ -20,8 +20,8 @@ namespace MideVio.Neo.InfoRequestProcessor
         #region Private Fields
 
         /// <summary>
-        /// Used as the event log source, the service name and the name of the service's
-        /// controller. It must equal the ServiceName set in the installer.
+        /// Used as the event log source and the service name. It must equal the ServiceName set in
+        /// the installer.
         /// </summary>
         private const string eventSourceName = "NeoInfoRequestProcessor";
         /// <summary>
@@ -39,11 +39,6 @@ namespace MideVio.Neo.InfoRequestProcessor
         /// Designer destegi icin kullanılan bilesen deposu
         /// </summary>
         private System.ComponentModel.IContainer components = null;
-
-        /// <summary>
-        /// Servise ilgili başka servislerin durumlarını öğrenmek amacıyla kullanılan service controller
-        /// </summary>
-        private System.ServiceProcess.ServiceController serviceControllerInfoProcessor;
 
         /// <summary>
         /// Mesajlar işlenirken true olur ve yeni timer_elapsed olaylarını bekletir
@@ -119,9 +114,8 @@ namespace MideVio.Neo.InfoRequestProcessor
         /// </summary>
         private void InitializeComponent()
         {
-            // Timer Set ve timer event handler'larında, timer da bakılacak diğer servisler için ServiceController lar set edilir
+            // Timer ve timer event handler'ı set edilir
             this.timer = new System.Timers.Timer();
-            this.serviceControllerInfoProcessor = new System.ServiceProcess.ServiceController();
 
             ((System.ComponentModel.ISupportInitialize)(this.timer)).BeginInit();
 
@@ -129,7 +123,6 @@ namespace MideVio.Neo.InfoRequestProcessor
             this.timer.Enabled = false;
             this.timer.Elapsed += new System.Timers.ElapsedEventHandler(this.timer_Elapsed);
 
-            this.serviceControllerInfoProcessor.ServiceName = NeoInfoRequestProcessor.eventSourceName;
             this.ServiceName = NeoInfoRequestProcessor.eventSourceName;
             ((System.ComponentModel.ISupportInitialize)(this.timer)).EndInit();
         }

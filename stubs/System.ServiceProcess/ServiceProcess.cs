@@ -112,10 +112,6 @@ namespace System.ServiceProcess
 
     public class ServiceController : Component
     {
-        public ServiceController()
-        {
-        }
-
         public ServiceController(string name)
         {
             ServiceName = name;
